@@ -5,7 +5,6 @@ using System.Data.OleDb ;//
 using System.Data.Odbc;
 using System.IO;
 using System.Security;//
-using SecWeldezaCom;
 using System.Data.OracleClient;
 
 namespace DralaRen
@@ -102,7 +101,7 @@ namespace DralaRen
 			fUserID = CUtility.XmlGetValue(psAppName,"USERNAME",ConfigFile);
 			fPassWord = CUtility.XmlGetValue(psAppName,"USERPWD",ConfigFile);
 			
-			fPassWord = SecWeldezaCom.CUtility.Decrypt(fPassWord);
+			fPassWord = CUtility.Decrypt(fPassWord);
 
 			switch(m_DBType)
 			{

@@ -403,7 +403,7 @@ namespace DralaRen
         {
             string ls_value = poValue.ToString() ;
             string fmt = "0."+ Replicate("#",pnFractionalCount);
-            return System.String.Format("{0:"+fmt+"}",ls_value);
+            return System.String.Format("{0:"+fmt+"}",poValue);
         }
 
         public static decimal ToDecimal(object poValue)
