@@ -1,6 +1,25 @@
 #!/bin/bash
-# Builds the library and runs every test under Mono.
+# Builds the library and runs every test under Mono, after starting what they need:
+# PostgreSQL with the role and database that config/Config.xml names, and windir pointing at config/.
+# "bash test.sh example" builds and runs the library's example instead of the tests.
 set -euo pipefail
 cd "$(dirname "$0")"
 
-dotnet test tests/DralaRen.Tests.csproj
+pg_ctlcluster 15 main status >/dev/null 2>&1 || pg_ctlcluster 15 main start
+sql() { (cd / && runuser -u postgres -- psql -qtAX "$@"); }
+[ -n "$(sql -c "select 1 from pg_roles where rolname = 'dralaren'")" ] ||
+    sql -c "create role dralaren login password 'Drala-2024'"
+[ -n "$(sql -c "select 1 from pg_database where datname = 'dralaren'")" ] ||
+    sql -c "create database dralaren owner dralaren"
+
+# CDAL checks that "$windir\Config.xml" exists, a name holding a backslash here, and then reads
+# "$windir/Config.xml": the first is a link to the second.
+export windir="$PWD/config"
+ln -sfn config/Config.xml "$windir\\Config.xml"
+
+if [ "${1:-}" = example ]; then
+    dotnet build examples/Example.csproj -nologo -v q
+    mono examples/bin/Debug/net48/Example.exe
+else
+    dotnet test tests/DralaRen.Tests.csproj
+fi
