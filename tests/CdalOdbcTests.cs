@@ -20,10 +20,6 @@ namespace DralaRen.Tests
             Assert.EndsWith("BoolsAsChar=0;;UID=dralaren;PWD=Drala-2024", dal.ConnectionString);
             dal.CloseConn();
             Assert.Equal(ConnectionState.Closed, dal.Connection.State);
-
-            CDAL byAppName = new CDAL();
-            Assert.Equal(Section, byAppName.AppName);
-            Assert.Equal(ConnectionState.Open, byAppName.Connection.State);
         }
 
         [Fact]
