@@ -44,6 +44,26 @@ namespace DralaRen.Tests
         }
 
         [Fact]
+        public void IniFilesAndWindowsFolder()
+        {
+            string dir = NewTempDir();
+            string file = Path.Combine(dir, "app.ini");
+            Assert.Equal("", CUtility.IniSetValue("DB", "Server", "one", file));
+            Assert.Equal("", CUtility.IniSetValue("Log", "Level", "2", file));
+            Assert.Equal("", CUtility.IniSetValue("DB", "User", "sa", file));
+            Assert.Equal("", CUtility.IniSetValue("db", "server", "two", file));
+            Assert.Equal(new[] { "[DB]", "server=two", "User=sa", "[Log]", "Level=2" }, File.ReadAllLines(file));
+
+            Assert.Equal("two", CUtility.IniGetValue("DB", "Server", file));
+            Assert.Equal("2", CUtility.IniGetValue("Log", "Level", file));
+            Assert.Equal("", CUtility.IniGetValue("Log", "Server", file));
+            Assert.Equal("", CUtility.IniGetValue("DB", "Server", Path.Combine(dir, "none.ini")));
+            Assert.Equal("Write ini file error.", CUtility.IniSetValue("DB", "Server", "x", Path.Combine(dir, "none", "app.ini")));
+
+            Assert.Equal(CUtility.GetWinDir(), CUtility.GetWinDirOld());
+        }
+
+        [Fact]
         public void PasswordsAndEncodings()
         {
             Assert.Equal("/!y.!0", CUtility.Encrypt("secret"));
