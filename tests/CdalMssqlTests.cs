@@ -35,7 +35,8 @@ namespace DralaRen.Tests
                 Assert.Equal("één", dr.GetString(0));
             }
             Exception e = Assert.Throws<Exception>(() => dal.ExecScalar("select nothing from mssql_items"));
-            Assert.Contains("nothing", e.Message);
+            Assert.StartsWith("ExecScalar: select nothing from mssql_items", e.Message);
+            Assert.Contains("column \"nothing\" does not exist", e.Message);
         }
 
         [Fact]

@@ -113,8 +113,7 @@ namespace DralaRen.Tests
         public void FailuresRaiseTheLibrarysMessages()
         {
             string windir = Environment.GetEnvironmentVariable("windir");
-            string dir = Path.Combine(Path.GetTempPath(), "dralaren-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            string dir = UtilityTests.NewTempDir();
             try
             {
                 Environment.SetEnvironmentVariable("windir", dir);
@@ -133,9 +132,10 @@ namespace DralaRen.Tests
             }
 
             CDAL dal = new CDAL(Section);
-            Exception e = Assert.Throws<Exception>(() => dal.ExecNonQuery("insert into no_such_table values (1)"));
-            Assert.StartsWith("ExecNonQuery: insert into no_such_table values (1)", e.Message);
-            Assert.Contains("no_such_table", e.Message.Substring(40));
+            string sql = "insert into no_such_table values (1)";
+            Exception e = Assert.Throws<Exception>(() => dal.ExecNonQuery(sql));
+            Assert.StartsWith("ExecNonQuery: " + sql + "\n\r", e.Message);
+            Assert.Contains("does not exist", e.Message);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace DralaRen.Tests
 {
     public class UtilityTests
     {
-        static string NewTempDir()
+        internal static string NewTempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "dralaren-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
