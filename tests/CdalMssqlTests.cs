@@ -56,9 +56,14 @@ namespace DralaRen.Tests
             dal.ExecNonQuery("drop table if exists mssql_trans");
             dal.ExecNonQuery("create table mssql_trans (id int)");
 
+            // The transaction's own statements run as they are in SP mode too.
+            dal.CmdType = CmdType.SP;
             Assert.True(dal.BeginDistributedTrans());
+            dal.CmdType = CmdType.SQL;
             dal.ExecNonQuery("insert into mssql_trans values (1)");
+            dal.CmdType = CmdType.SP;
             Assert.True(dal.CommitDistributedTrans());
+            dal.CmdType = CmdType.SQL;
 
             dal.BeginDistributedTrans();
             dal.ExecNonQuery("insert into mssql_trans values (2)");

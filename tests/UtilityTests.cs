@@ -102,8 +102,9 @@ namespace DralaRen.Tests
             Assert.Equal(0, CUtility.BoolToInt(false));
             Assert.True(CUtility.IntToBool(1));
             Assert.False(CUtility.IntToBool(2));
-            // Round adds one in the next place, so a half rounds up, not to even.
+            // Round rounds a half away from zero, not to even.
             Assert.Equal(1.23m, CUtility.Round("1.225", 2));
+            Assert.Equal(1.23m, CUtility.Round("1.234", 2));
         }
 
         [Fact]

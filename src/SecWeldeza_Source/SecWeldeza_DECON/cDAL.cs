@@ -728,8 +728,9 @@ namespace DralaRen
 			mTransConn = CreateConnection();
 			ConnToDB(m_AppName,mTransConn);
 			mTransCommand = mTransConn.CreateCommand();
+			mTransCommand.CommandText = "BEGIN DISTRIBUTED TRANSACTION";
+			mTransCommand.ExecuteNonQuery();
 			m_InTrans = true;
-			ExecNonQuery("BEGIN DISTRIBUTED TRANSACTION");
 			return true;
 		}
 
@@ -737,7 +738,8 @@ namespace DralaRen
 		{
 			if(m_InTrans)
 			{
-				ExecNonQuery("COMMIT TRANSACTION");
+				mTransCommand.CommandText = "COMMIT TRANSACTION";
+				mTransCommand.ExecuteNonQuery();
 				mTransCommand.Dispose();
 				mTransConn.Close();
 				m_InTrans = false;
@@ -750,7 +752,8 @@ namespace DralaRen
 
 			if(m_InTrans)
 			{
-				ExecNonQuery("ROLLBACK TRANSACTION");
+				mTransCommand.CommandText = "ROLLBACK TRANSACTION";
+				mTransCommand.ExecuteNonQuery();
 				mTransCommand.Dispose();
 				mTransConn.Close();
 				m_InTrans = false;

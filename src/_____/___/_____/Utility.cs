@@ -869,9 +869,7 @@ namespace DralaRen
         public static decimal Round(string psValue,int pnScale)
         {
             decimal dc = decimal.Parse(psValue);
-            string pattern = "0."+Replicate("0",pnScale) + "1";
-            dc += decimal.Parse(pattern);
-            return Decimal.Round(dc,pnScale);
+            return Decimal.Round(dc,pnScale,MidpointRounding.AwayFromZero);
         }
 
         public static string FormatDate(object poValue)
