@@ -1,10 +1,10 @@
-using System;//
-using System.Data;//
-using System.Data.SqlClient;//
-using System.Data.OleDb ;//
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Data.OleDb ;
 using System.Data.Odbc;
 using System.IO;
-using System.Security;//
+using System.Security;
 using System.Data.OracleClient;
 
 namespace DralaRen
@@ -46,8 +46,8 @@ namespace DralaRen
 		private bool m_InTrans = false;
 		private string m_ConnString;
 		private CmdType m_CmdType;
-		#region 建構禦
-		//建構禦
+		#region 建構式
+		//建構式
 		public CDAL(params string[] psAppName)
 		{
 			// 讀取組態檔取得資料庫類型
@@ -303,9 +303,6 @@ namespace DralaRen
 					m_Command.Dispose();
 					mConn.Close();
 				}   
-				else
-				{
-				}				
 			}	
 			return ErrorMsg;
 		}
