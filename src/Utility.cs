@@ -43,32 +43,25 @@ namespace DralaRen
         #region 系統信息
         public static string GetWinDir()
         {
-            string WinDir = System.Environment.GetEnvironmentVariable("windir");
-            return WinDir;
+            return System.Environment.GetEnvironmentVariable("windir");
         }
-        // 獲取系統系統文件夾
+        // 獲取系統文件夾
         public static string GetWinSysDir()
         {
-            string WinSysDir = System.Environment.SystemDirectory;    
-            return WinSysDir;
+            return System.Environment.SystemDirectory;
         }
         
         public static string GetWinDirOld() 
         { 
             StringBuilder lpBuffer ; 
-            string WinDir = Replicate(" ",255); 
-                   
-            int Ret ; 
             lpBuffer=new StringBuilder(255) ; 
-            Ret = GetWindowsDirectory(lpBuffer, 255); 
+            GetWindowsDirectory(lpBuffer, 255); 
             return lpBuffer.ToString() ; 
         }
  
         public static string GetWinSysDirOld()
         {
             StringBuilder lpBuffer;
-            string WinSysDir = Replicate(" ",255);      
-         
             lpBuffer = new StringBuilder(255);      
             return lpBuffer.ToString();
         }
@@ -82,15 +75,13 @@ namespace DralaRen
         {
             int   lRet;
             StringBuilder value = new StringBuilder(255);
-            string s = Replicate(" ",255);  
 
             lRet = CUtility.GetPrivateProfileString(psSection,psKey,"",value,255,psPathFile);
 			if (lRet == 0) 
                 return "";
             else
             {
-                s = value.ToString();   
-                return s.Trim();   
+                return value.ToString().Trim();   
             }
 		}
 		// 寫入初始化文件    
@@ -122,16 +113,11 @@ namespace DralaRen
         /// <returns></returns>
         public static string XmlGetValue(string psAppName,string psKey,string psConfigFile)
         {
-            string s = "";
-
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
             xmldoc.Load(psConfigFile);
             XmlNode node = xmldoc.SelectSingleNode("/CONFIG/"+psAppName+"/" + psKey);
-            s = node.InnerText;
-  
-                    
-            return s;
+            return node.InnerText;
         }
 
         /// <summary>
@@ -410,10 +396,10 @@ namespace DralaRen
         {
             
             if (poValue is DBNull)
-                return (Decimal)0;
+                return 0;
             
             if (poValue.ToString().Trim() == "")
-                return (Decimal)0;
+                return 0;
 
             if (IsNumeric(poValue))
                 return  Convert.ToDecimal(poValue);
@@ -446,8 +432,7 @@ namespace DralaRen
                 }
             }
             
-            String [] rt = (String[])oArrayList.ToArray(Type.GetType("System.String"));
-            return rt;
+            return (String[])oArrayList.ToArray(typeof(String));
         }
 
         public static bool HasTimePart(string psDateString)
@@ -461,15 +446,11 @@ namespace DralaRen
         public static DateTime GetFirstDateOfMonth(object poDate)
         {
             DateTime ldt_date = Convert.ToDateTime(poDate);
-            DateTime ldt_ret ;
             int      ln_month = ldt_date.Month;
-            string   ls_month;
+            string   ls_year;
 
-            ls_month = ln_month.ToString();
-            
-            ls_month = ldt_date.Year.ToString();
-            ldt_ret = Convert.ToDateTime(ls_month+"-"+ln_month.ToString()+"-01");
-            return ldt_ret;
+            ls_year = ldt_date.Year.ToString();
+            return Convert.ToDateTime(ls_year+"-"+ln_month.ToString()+"-01");
         }
         
         public static DateTime GetLastDateOfMonth(object poDate)
@@ -477,19 +458,16 @@ namespace DralaRen
             DateTime ldt_date = Convert.ToDateTime(poDate);
             DateTime ldt_ret;
             int      ln_month = ldt_date.Month;
-            string   ls_month;
+            string   ls_year;
 
-            ls_month = ln_month.ToString();
-
-            ls_month = ldt_date.Year.ToString();
+            ls_year = ldt_date.Year.ToString();
             if (ln_month != 12)
             {
-                ls_month = ldt_date.Year.ToString();
                 string ls_tmp = (ln_month+1).ToString();
-                ldt_ret = Convert.ToDateTime(ls_month+"-"+ls_tmp+"-01").Subtract(new TimeSpan(1,0,0,0));
+                ldt_ret = Convert.ToDateTime(ls_year+"-"+ls_tmp+"-01").Subtract(new TimeSpan(1,0,0,0));
             }
             else
-                ldt_ret = Convert.ToDateTime(ls_month+"-12"+"-31");
+                ldt_ret = Convert.ToDateTime(ls_year+"-12"+"-31");
             
             return ldt_ret;
         }
@@ -520,7 +498,7 @@ namespace DralaRen
             string ls_tmp;
             DateTime dtRet;
             // 一年中，周數為1的狀況，直接返回 yyyy-01-01,
-            // 在年曆的顯示中，這個null對應的長度可能超過了7天
+            // 在年曆的顯示中，這個週對應的長度可能超過了7天
             if (pnWeekNo == 1)
             {
                 ls_tmp = pnYear.ToString()+"-01-01";
@@ -650,7 +628,7 @@ namespace DralaRen
         {
             try
             {
-                Decimal ln = Convert.ToDecimal(pValue);
+                Convert.ToDecimal(pValue);
             }
             catch 
             {
@@ -662,14 +640,13 @@ namespace DralaRen
 
         private bool isNumeric2(string value)
         {
-            bool flag = true;
             foreach (char c in value)
             {
                 if(!Char.IsNumber(c))
                     return false;
             }
 
-            return flag;
+            return true;
         }
 
         private static bool IsNumeric3(string str)
@@ -683,7 +660,7 @@ namespace DralaRen
         {
             try
             {
-                DateTime ldt = Convert.ToDateTime(pValue);
+                Convert.ToDateTime(pValue);
             }
             catch
             {
@@ -798,7 +775,7 @@ namespace DralaRen
             if (pArr.Length == 0)
                 throw new Exception("CUtility.Choose:Must give parameters.");
 
-            return (object)pArr[pnIndex];
+            return pArr[pnIndex];
         }
 
         public static DataRow FindRow(ref DataTable pdt,string psColName,string psValue)
